@@ -1,0 +1,7 @@
+namespace DigicertIntegration.DTOs.CommonDto
+{
+    public class DigiResDto
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,69 @@
+using DigicertIntegration.DTOs.CommonDto;
+using DigicertIntegration.DTOs.OrderDto;
+using DigicertIntegration.DTOs.RequestDto;
+using DigicertIntegration.Repositories.IRequestRepository;
+using ZENTEREX.Services.ExternalAPI.Interfaces;
+using static DigicertIntegration.DTOs.CommonDto.APIResult;
+using Microsoft.AspNetCore.Mvc;
+using DigicertIntegration.DTOs.ReportDto;
+using Newtonsoft.Json;
+
+namespace DigicertIntegration.Services.RequestService
+{
+    public class RequestRepository : IRequestRepository
+    {
+        readonly IExternalAPIService _externalAPIService;
+        private List<KeyValuePair<string, string>> _digiHeader;
+        private readonly string _digicertHost;
+        private readonly string _mainSystemHost;
+
+        public RequestRepository(IExternalAPIService externalAPIService, IConfiguration configuration)
+        {
+            _externalAPIService = externalAPIService;
+            _digiHeader = new List<KeyValuePair<string, string>>(){
+                new KeyValuePair<string, string>("X-DC-DEVKEY", configuration["DigicertKey"])
+            };
+            _digicertHost = configuration["DigicertSystemHost"];
+            _mainSystemHost = configuration["MainSystemHost"];
+        }
+
+        public async Task<List<MyOrderGetDto>> ListRequests(SearchOrderDTO searchOrderDTO, List<int> orgIds, string email)
+        {
+            try
+            {
+                    var orders =await _externalAPIService.CallAsync<RequestGetDto>("GET", string.Format(_digicertHost + "/services/v2/request?filters[search]={0}",searchOrderDTO.Search), _digiHeader);
+                if(orders!=null)
+                {
+                    var orderList = (RequestGetDto)orders.Value;
+                    if(orderList!=null)
+                    {
+                        var myOrderGetDtos = orderList.requests.Where(o => (searchOrderDTO.OrderDate == null || searchOrderDTO.OrderDate <= o.date)
+                    && (searchOrderDTO.OrderId == null || searchOrderDTO.OrderId == o.order.id)
+                    && (searchOrderDTO.OrderEndDate == null || searchOrderDTO.OrderEndDate >= o.date)
+                    && (o.order.organization != null ? orgIds.Contains(o.order.organization.id) : o.requester.email.Equals(email))
+                    && (o.status.Equals("pending") || o.status.Equals("rejected"))
+                    && (searchOrderDTO.Product != null ? o.order.product.name.Contains(searchOrderDTO.Product) : true)
+                    && (searchOrderDTO.Status != null ? o.status.Equals(searchOrderDTO.Status) : true)
+                   && (searchOrderDTO.CertificateName != null ? o.order.certificate.common_name.Contains(searchOrderDTO.CertificateName) : true)
+                    )
+                    .Select(e => new MyOrderGetDto
+                    {
+                        OrderId = e.order.id,
+                        CertificateName = e.order.certificate.common_name,
+                        OrderStatus = e.status,
+                        Product = e.order.product.name,
+                        CurrentStage = "Waiting admin approval"
+                    }).ToList();
+                        return myOrderGetDtos;
+                    }
+                    return new List<MyOrderGetDto>();
+                }
+                return new List<MyOrderGetDto>();
+            }
+            catch
+            {
+                return new List<MyOrderGetDto>();
+            }
+        }
+    }
+}
