@@ -1,5 +1,4 @@
 using DigicertIntegration.DTOs.AccountDto;
-using DigicertIntegration.DTOs.AuthenticationDto;
 using DigicertIntegration.DTOs.CommonDto;
 using DigicertIntegration.Repositories.IUserRepository;
 using Microsoft.AspNetCore.Authorization;

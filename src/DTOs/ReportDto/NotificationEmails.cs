@@ -1,0 +1,7 @@
+namespace DigicertIntegration.DTOs.ReportDto
+{
+    public class NotificationEmails
+    {
+        public string email { get; set; }
+    }
+}
