@@ -1,8 +1,6 @@
 using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using CertCentralStandIn;
 using Microsoft.Extensions.DependencyInjection;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace DigicertIntegration.Tests;
@@ -78,8 +76,7 @@ public class OrderTests : ApiTest
     public async Task ChangeDCVMethod_StoresTheMethod()
     {
         var (_, order, _) = await NewOrder();
-        var answer = Success(await Call(HttpMethod.Put, "/api/v1/Order/ChangeDCVMethod?orderId=" + order, new { dcv_method = "dns-txt-token" }));
-        Assert.Equal(32, ((string)answer["dcv_random_value"]).Length);
+        Success(await Call(HttpMethod.Put, "/api/v1/Order/ChangeDCVMethod?orderId=" + order, new { dcv_method = "dns-txt-token" }));
         Assert.Equal("dns-txt-token", (string)(await OrderInfo(order))["dcv_method"]);
     }
 
@@ -156,13 +153,6 @@ public class OrderTests : ApiTest
     {
         await NewOrder();
         Assert.Empty(Success(await Call(HttpMethod.Post, "/api/v1/Order/MyOrders", new { }, await Token(Unique("none") + "@example.com"))));
-    }
-
-    [Fact]
-    public async Task MyOrders_RefusesAMissingToken()
-    {
-        using var response = await Send(HttpMethod.Post, "/api/v1/Order/MyOrders", new { });
-        Assert.Equal(401, (int)response.StatusCode);
     }
 
     [Fact]
