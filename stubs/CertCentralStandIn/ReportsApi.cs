@@ -25,15 +25,15 @@ public static class ReportsApi
         app.MapPut(Root + "/{id:int}", async (int id, HttpRequest request) =>
         {
             var body = await Json.Body(request);
-            return WithReport(store, id, report =>
+            return store.With(store.Reports, id, "Report", report =>
             {
                 foreach (var field in body.Where(f => f.Key != "report_identifier" && f.Value != null))
                     report[field.Key] = field.Value.DeepClone();
                 return Results.Json(report.DeepClone());
             });
         });
-        app.MapGet(Root + "/{id:int}", (int id) => WithReport(store, id, report => Results.Json(report.DeepClone())));
-        app.MapPost(Root + "/{id:int}/run", (int id) => WithReport(store, id, report =>
+        app.MapGet(Root + "/{id:int}", (int id) => store.With(store.Reports, id, "Report", report => Results.Json(report.DeepClone())));
+        app.MapPost(Root + "/{id:int}/run", (int id) => store.With(store.Reports, id, "Report", report =>
         {
             var columns = ReportType(store, Json.Text(report["report_metadata"]?["report_type"]))?["columns"]?.AsArray() ?? new JsonArray();
             var wanted = (report["report_metadata"]?["columns"] as JsonArray)?.Select(c => Json.Text(c?["identifier"])).ToList();
@@ -65,12 +65,12 @@ public static class ReportsApi
             lock (store)
                 return Results.Json(new JsonObject { ["report_runs"] = Json.Array(store.ReportRuns.Values.Select(r => r["summary"])) });
         });
-        app.MapDelete(Root + "/scheduled/{id:int}", (int id) => WithReport(store, id, report =>
+        app.MapDelete(Root + "/scheduled/{id:int}", (int id) => store.With(store.Reports, id, "Report", report =>
         {
             report["schedule"] = null;
             return Results.NoContent();
         }));
-        app.MapDelete(Root + "/{id:int}", (int id) => WithReport(store, id, report =>
+        app.MapDelete(Root + "/{id:int}", (int id) => store.With(store.Reports, id, "Report", report =>
         {
             store.Reports.Remove(id);
             foreach (var run in store.ReportRuns.Where(r => Json.Int(r.Value["summary"]!["report_identifier"]) == id).ToList())
@@ -134,12 +134,6 @@ public static class ReportsApi
         foreach (var part in (path ?? "").Split('.', StringSplitOptions.RemoveEmptyEntries))
             node = (node as JsonObject)?[part];
         return string.IsNullOrEmpty(path) ? null : node;
-    }
-
-    private static IResult WithReport(Store store, int id, Func<JsonObject, IResult> action)
-    {
-        lock (store)
-            return store.Reports.TryGetValue(id, out var report) ? action(report) : Json.NotFound("Report");
     }
 
     private static IResult WithRun(Store store, int id, int run, Func<JsonObject, IResult> action)

@@ -38,7 +38,7 @@ public static class ServicesApi
             }
         });
 
-        app.MapGet(V2 + "/certificate/download/order/{id:int}", (int id) => WithOrder(store, id, order =>
+        app.MapGet(V2 + "/certificate/download/order/{id:int}", (int id) => store.With(store.Orders, id, "Order", order =>
             Results.Text(store.Certificates[Json.Int(order["certificate"]?["id"])!.Value].Pem, "application/x-pem-file")));
 
         app.MapGet(V2 + "/request", (HttpRequest request) =>
@@ -52,30 +52,21 @@ public static class ServicesApi
         {
             var search = request.Query["filters[search]"].ToString();
             lock (store)
-                return Results.Json(new JsonObject { ["domains"] = Json.Array(store.Domains.Where(d => Json.Matches(search, Json.Text(d["name"])))) });
+                return Results.Json(new JsonObject { ["domains"] = Json.Array(store.Domains.Values.Where(d => Json.Matches(search, Json.Text(d["name"])))) });
         });
         app.MapPut(V2 + "/domain/{id:int}/dcv/emails", async (int id, HttpRequest request) =>
         {
             var emails = (await Json.Body(request))["email_array"] as JsonArray;
-            lock (store)
+            return store.With(store.Domains, id, "Domain", domain =>
             {
-                var domain = store.Domains.FirstOrDefault(d => Json.Int(d["id"]) == id);
-                if (domain == null)
-                    return Json.NotFound("Domain");
                 if (emails == null || emails.Count == 0)
                     return Json.Error(400, "invalid_email_array", "At least one email is required.");
                 domain["email_array"] = emails.DeepClone();
                 return Results.NoContent();
-            }
+            });
         });
-        app.MapGet(V2 + "/domain/{id:int}/dcv/emails", (int id) =>
-        {
-            lock (store)
-            {
-                var domain = store.Domains.FirstOrDefault(d => Json.Int(d["id"]) == id);
-                return domain == null ? Json.NotFound("Domain") : Results.Json(new JsonObject { ["email_array"] = domain["email_array"]!.DeepClone() });
-            }
-        });
+        app.MapGet(V2 + "/domain/{id:int}/dcv/emails", (int id) => store.With(store.Domains, id, "Domain", domain =>
+            Results.Json(new JsonObject { ["email_array"] = domain["email_array"]!.DeepClone() })));
 
         app.MapGet(V2 + "/product/pricing", () =>
         {
@@ -119,21 +110,21 @@ public static class ServicesApi
                 return Results.Json(new JsonObject { ["organizations"] = Json.Array(organizations), ["page"] = Page(organizations.Count, organizations.Count, 0) });
             }
         });
-        app.MapGet(V2 + "/organization/{id:int}", (int id) => WithOrganization(store, id, organization => Results.Json(organization.DeepClone())));
+        app.MapGet(V2 + "/organization/{id:int}", (int id) => store.With(store.Organizations, id, "Organization", organization => Results.Json(organization.DeepClone())));
         foreach (var (action, status) in new[] { ("activate", "active"), ("deactivate", "inactive") })
         {
-            app.MapPut(V2 + "/organization/{id:int}/" + action, (int id) => WithOrganization(store, id, organization =>
+            app.MapPut(V2 + "/organization/{id:int}/" + action, (int id) => store.With(store.Organizations, id, "Organization", organization =>
             {
                 organization["status"] = status;
                 return Results.NoContent();
             }));
         }
-        app.MapGet(V2 + "/organization/{id:int}/contact", (int id) => WithOrganization(store, id, organization =>
+        app.MapGet(V2 + "/organization/{id:int}/contact", (int id) => store.With(store.Organizations, id, "Organization", organization =>
             Results.Json(new JsonObject { ["technical_contact"] = organization["contacts"]!.AsArray().FirstOrDefault()?.DeepClone() })));
         app.MapPut(V2 + "/organization/{id:int}/contact", async (int id, HttpRequest request) =>
         {
             var contacts = (await Json.Body(request))["contacts"] as JsonArray;
-            return WithOrganization(store, id, organization =>
+            return store.With(store.Organizations, id, "Organization", organization =>
             {
                 if (contacts == null || contacts.Count == 0)
                     return Json.Error(400, "invalid_contacts", "At least one contact is required.");
@@ -189,8 +180,11 @@ public static class ServicesApi
                     ["requester"] = new JsonObject { ["email"] = requester?.DeepClone() }
                 });
                 var domainName = issued.CommonName.StartsWith("*.") ? issued.CommonName[2..] : issued.CommonName;
-                if (!store.Domains.Any(d => Json.Text(d["name"]) == domainName && Json.Int(d["organization"]?["id"]) == organizationId))
-                    store.Domains.Add(new JsonObject { ["id"] = store.NextId(), ["name"] = domainName, ["organization"] = organizationSummary.DeepClone(), ["email_array"] = new JsonArray() });
+                if (!store.Domains.Values.Any(d => Json.Text(d["name"]) == domainName && Json.Int(d["organization"]?["id"]) == organizationId))
+                {
+                    var domainId = store.NextId();
+                    store.Domains[domainId] = new JsonObject { ["id"] = domainId, ["name"] = domainName, ["organization"] = organizationSummary.DeepClone(), ["email_array"] = new JsonArray() };
+                }
                 return Results.Json(new JsonObject { ["id"] = orderId, ["requests"] = new JsonArray(new JsonObject { ["id"] = requestId, ["status"] = "pending" }) }, statusCode: 201);
             }
         });
@@ -203,11 +197,11 @@ public static class ServicesApi
                 return Results.Json(new JsonObject { ["orders"] = Json.Array(found), ["page"] = Page(found.Count, found.Count, 0) });
             }
         });
-        app.MapGet(orders + "/{id:int}", (int id) => WithOrder(store, id, order => Results.Json(order.DeepClone())));
+        app.MapGet(orders + "/{id:int}", (int id) => store.With(store.Orders, id, "Order", order => Results.Json(order.DeepClone())));
         app.MapPut(orders + "/{id:int}/dcv-method", async (int id, HttpRequest request) =>
         {
             var method = Json.Text((await Json.Body(request))["dcv_method"]);
-            return WithOrder(store, id, order =>
+            return store.With(store.Orders, id, "Order", order =>
             {
                 if (!DcvMethods.Contains(method))
                     return Json.Error(400, "invalid_dcv_method", "Unknown DCV method " + method + ".");
@@ -224,7 +218,7 @@ public static class ServicesApi
             {
                 var body = await Json.Body(request);
                 var certificate = kind == "reissue" ? body["certificate"] as JsonObject ?? new JsonObject() : body;
-                return WithOrder(store, id, order =>
+                return store.With(store.Orders, id, "Order", order =>
                 {
                     var years = Json.Int(certificate["cert_validity"]?["years"]) ?? Json.Int(order["validity_years"]) ?? 1;
                     if (!TryIssue(store, id, certificate, years, order["certificate"]!.AsObject(), out var issued, out var refusal))
@@ -235,12 +229,12 @@ public static class ServicesApi
                     return Results.Json(new JsonObject { ["id"] = issued.Id }, statusCode: 201);
                 });
             });
-            app.MapGet(orders + "/{id:int}/" + kind, (int id) => WithOrder(store, id, order => Results.Json(new JsonObject
+            app.MapGet(orders + "/{id:int}/" + kind, (int id) => store.With(store.Orders, id, "Order", order => Results.Json(new JsonObject
             {
                 ["certificates"] = new JsonArray(store.Certificates.Values.Where(c => c.OrderId == id && c.Kind == kind).Select(c => (JsonNode)c.ToJson()).ToArray())
             })));
         }
-        app.MapGet(orders + "/{id:int}/validation", (int id) => WithOrder(store, id, order =>
+        app.MapGet(orders + "/{id:int}/validation", (int id) => store.With(store.Orders, id, "Order", order =>
         {
             var method = Json.Text(order["dcv_method"]);
             var status = Json.Text(order["status"]) == "pending" ? "pending" : "validated";
@@ -250,7 +244,7 @@ public static class ServicesApi
         app.MapPost(orders + "/{id:int}/csr", async (int id, HttpRequest request) =>
         {
             var csr = Json.Text((await Json.Body(request))["csr"]);
-            return WithOrder(store, id, order =>
+            return store.With(store.Orders, id, "Order", order =>
             {
                 try
                 {
@@ -300,11 +294,11 @@ public static class ServicesApi
                 });
             }
         });
-        app.MapGet(V2 + "/user/{id:int}", (int id) => WithUser(store, id, user => Results.Json(user.DeepClone())));
+        app.MapGet(V2 + "/user/{id:int}", (int id) => store.With(store.Users, id, "User", user => Results.Json(user.DeepClone())));
         app.MapPut(V2 + "/user/{id:int}", async (int id, HttpRequest request) =>
         {
             var body = await Json.Body(request);
-            return WithUser(store, id, user =>
+            return store.With(store.Users, id, "User", user =>
             {
                 foreach (var field in UserFields.Where(f => body[f] != null))
                     user[field] = body[field]!.DeepClone();
@@ -314,13 +308,13 @@ public static class ServicesApi
         app.MapPut(V2 + "/user/{id:int}/role", async (int id, HttpRequest request) =>
         {
             var body = await Json.Body(request);
-            return WithUser(store, id, user =>
+            return store.With(store.Users, id, "User", user =>
             {
                 user["access_roles"] = Roles(body);
                 return Results.NoContent();
             });
         });
-        app.MapDelete(V2 + "/user/{id:int}", (int id) => WithUser(store, id, user =>
+        app.MapDelete(V2 + "/user/{id:int}", (int id) => store.With(store.Users, id, "User", user =>
         {
             store.Users.Remove(id);
             return Results.NoContent();
@@ -361,22 +355,4 @@ public static class ServicesApi
 
     private static JsonObject Page(int total, int limit, int offset) =>
         new JsonObject { ["total"] = total, ["limit"] = limit, ["offset"] = offset };
-
-    private static IResult WithOrganization(Store store, int id, Func<JsonObject, IResult> action)
-    {
-        lock (store)
-            return store.Organizations.TryGetValue(id, out var organization) ? action(organization) : Json.NotFound("Organization");
-    }
-
-    private static IResult WithOrder(Store store, int id, Func<JsonObject, IResult> action)
-    {
-        lock (store)
-            return store.Orders.TryGetValue(id, out var order) ? action(order) : Json.NotFound("Order");
-    }
-
-    private static IResult WithUser(Store store, int id, Func<JsonObject, IResult> action)
-    {
-        lock (store)
-            return store.Users.TryGetValue(id, out var user) ? action(user) : Json.NotFound("User");
-    }
 }

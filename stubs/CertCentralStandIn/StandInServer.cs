@@ -75,7 +75,7 @@ public class Store
     public readonly Dictionary<int, JsonObject> Orders = new();
     public readonly Dictionary<int, IssuedCertificate> Certificates = new();
     public readonly List<JsonObject> Requests = new();
-    public readonly List<JsonObject> Domains = new();
+    public readonly Dictionary<int, JsonObject> Domains = new();
     public readonly Dictionary<int, JsonObject> Users = new();
     public readonly Dictionary<int, JsonObject> Reports = new();
     public readonly Dictionary<int, JsonObject> ReportRuns = new();
@@ -87,6 +87,13 @@ public class Store
     }
 
     public int NextId() => ++_lastId;
+
+    /// <summary>Runs the action on the item with this id under the store's lock, or answers 404 naming what is missing.</summary>
+    public IResult With(Dictionary<int, JsonObject> items, int id, string what, Func<JsonObject, IResult> action)
+    {
+        lock (this)
+            return items.TryGetValue(id, out var item) ? action(item) : Json.NotFound(what);
+    }
 
     public JsonArray SeedArray(string name) => Seed[name]!.AsArray();
 }
