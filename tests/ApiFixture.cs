@@ -80,6 +80,12 @@ public abstract class ApiTest
         return await Fixture.Client.SendAsync(request);
     }
 
+    protected async Task RefusedWithoutToken(HttpMethod method, string path, object body = null, params (string Name, object Value)[] headers)
+    {
+        using var response = await Send(method, path, body, null, headers);
+        Assert.Equal(401, (int)response.StatusCode);
+    }
+
     protected static JToken Success(JObject result)
     {
         Assert.True((bool)result["isSuccess"], result.ToString());

@@ -1,4 +1,5 @@
 using System.Security.Cryptography.X509Certificates;
+using System.Text.Json.Nodes;
 using CertCentralStandIn;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -24,6 +25,26 @@ public class OrderTests : ApiTest
         var organization = await CreateOrganization(Unique("Org"), email);
         var commonName = Unique("www.") + ".example.test";
         return (organization, await PlaceOrder(organization, commonName, email), commonName);
+    }
+
+    /// <summary>Adds a pending request that the provider holds for no order yet.</summary>
+    private void AddRequest(string commonName, int? organization, string requester)
+    {
+        lock (StandInStore)
+            StandInStore.Requests.Add(new JsonObject
+            {
+                ["id"] = StandInStore.NextId(),
+                ["date"] = "2026-12-01T00:00:00+00:00",
+                ["status"] = "pending",
+                ["order"] = new JsonObject
+                {
+                    ["id"] = StandInStore.NextId(),
+                    ["certificate"] = new JsonObject { ["common_name"] = commonName },
+                    ["organization"] = organization == null ? null : new JsonObject { ["id"] = organization, ["name"] = "Org" },
+                    ["product"] = new JsonObject { ["name"] = "Basic OV SSL" }
+                },
+                ["requester"] = new JsonObject { ["email"] = requester }
+            });
     }
 
     private static X509Certificate2 Pem(string pem) => X509Certificate2.CreateFromPem(pem);
@@ -107,6 +128,7 @@ public class OrderTests : ApiTest
     {
         var (_, order, commonName) = await NewOrder();
         var duplicate = Success(await Call(HttpMethod.Post, "/api/v1/Order/DuplicateCertificate?id=" + order, new { csr = Csr("other.name") }));
+        Assert.False((bool)(await Call(HttpMethod.Post, "/api/v1/Order/DuplicateCertificate?id=" + order, new { csr = "not a csr" }))["isSuccess"]);
 
         var duplicates = Success(await Call(HttpMethod.Get, "/api/v1/Order/ListDuplicates?orderId=" + order))["certificates"];
         var listed = Assert.Single(duplicates);
@@ -120,9 +142,12 @@ public class OrderTests : ApiTest
         var (_, order, _) = await NewOrder();
         var certificate = (int)(await OrderInfo(order))["certificate"]["id"];
 
-        Success(await Call(HttpMethod.Put, "/api/v1/Order/RevokeOrderCertificates?certId=" + certificate, new { revocation_reason = "key_compromise" }));
+        await RefusedWithoutToken(HttpMethod.Put, "/api/v1/Order/RevokeOrderCertificates?certId=" + certificate, new { revocation_reason = "key_compromise" });
+        Assert.Equal("issued", (string)(await OrderInfo(order))["status"]);
+        var token = await Token("orders@example.com");
+        Success(await Call(HttpMethod.Put, "/api/v1/Order/RevokeOrderCertificates?certId=" + certificate, new { revocation_reason = "key_compromise" }, token));
         Assert.Equal("revoked", (string)(await OrderInfo(order))["status"]);
-        var again = await Call(HttpMethod.Put, "/api/v1/Order/RevokeOrderCertificates?certId=" + certificate, new { revocation_reason = "key_compromise" });
+        var again = await Call(HttpMethod.Put, "/api/v1/Order/RevokeOrderCertificates?certId=" + certificate, new { revocation_reason = "key_compromise" }, token);
         Assert.Equal($"Certificate {certificate} is already revoked.", (string)again["message"]);
     }
 
@@ -133,6 +158,10 @@ public class OrderTests : ApiTest
         var csr = Csr(commonName);
         Success(await Call(HttpMethod.Post, "/api/v1/Order/UpdateCSR?id=" + order, new { csr }));
         Assert.Equal(csr, (string)(await OrderInfo(order))["certificate"]["csr"]);
+
+        var refused = await Call(HttpMethod.Post, "/api/v1/Order/UpdateCSR?id=" + order, new { csr = "not a csr" });
+        Assert.False((bool)refused["isSuccess"]);
+        Assert.Equal("The CSR could not be parsed.", (string)refused["message"]);
     }
 
     [Fact]
@@ -146,13 +175,23 @@ public class OrderTests : ApiTest
         var mine = Assert.Single(orders);
         Assert.Equal(order, (int)mine["orderId"]);
         Assert.Equal("Basic OV SSL", (string)mine["product"]);
+
+        var pending = Unique("queued.") + ".example.test";
+        AddRequest(pending, organization, "someone@example.com");
+        var requested = Assert.Single(Success(await Call(HttpMethod.Post, "/api/v1/Order/MyOrders", new { Search = pending }, await Token(email))));
+        Assert.Equal("Waiting admin approval", (string)requested["currentStage"]);
     }
 
     [Fact]
     public async Task MyOrders_ForAUserWithoutOrganizationIsEmpty()
     {
         await NewOrder();
-        Assert.Empty(Success(await Call(HttpMethod.Post, "/api/v1/Order/MyOrders", new { }, await Token(Unique("none") + "@example.com"))));
+        var email = Unique("none") + "@example.com";
+        Assert.Empty(Success(await Call(HttpMethod.Post, "/api/v1/Order/MyOrders", new { }, await Token(email))));
+
+        var pending = Unique("own.") + ".example.test";
+        AddRequest(pending, null, email);
+        Assert.Equal(pending, (string)Assert.Single(Success(await Call(HttpMethod.Post, "/api/v1/Order/MyOrders", new { }, await Token(email))))["certificateName"]);
     }
 
     [Fact]
@@ -168,7 +207,8 @@ public class OrderTests : ApiTest
     public async Task DownloadCertificate_IsAPemForTheCommonName()
     {
         var (_, order, commonName) = await NewOrder();
-        using var response = await Send(HttpMethod.Get, "/api/v1/Order/DownloadCertificate?certificateId=" + order);
+        await RefusedWithoutToken(HttpMethod.Get, "/api/v1/Order/DownloadCertificate?certificateId=" + order);
+        using var response = await Send(HttpMethod.Get, "/api/v1/Order/DownloadCertificate?certificateId=" + order, token: await Token("orders@example.com"));
         Assert.Equal("application/x-pem-file", response.Content.Headers.ContentType.MediaType);
         Assert.Equal("CN=" + commonName, Pem(await response.Content.ReadAsStringAsync()).Subject);
     }
@@ -177,7 +217,8 @@ public class OrderTests : ApiTest
     public async Task DownloadCertificateByOrderId_ReturnsThePem()
     {
         var (_, order, commonName) = await NewOrder();
-        var pem = (string)Success(await Call(HttpMethod.Get, "/api/v1/Certificate/DownloadCertificateByOrderId?orderId=" + order));
+        await RefusedWithoutToken(HttpMethod.Get, "/api/v1/Certificate/DownloadCertificateByOrderId?orderId=" + order);
+        var pem = (string)Success(await Call(HttpMethod.Get, "/api/v1/Certificate/DownloadCertificateByOrderId?orderId=" + order, token: await Token("orders@example.com")));
         Assert.Equal("CN=" + commonName, Pem(pem).Subject);
     }
 
@@ -190,6 +231,13 @@ public class OrderTests : ApiTest
 
         var stored = Success(await Call(HttpMethod.Get, $"/api/v1/Order/DomainEmails?domain={commonName}&organizationId={organization}"));
         Assert.Equal(emails, stored["email_array"].Select(e => (string)e));
+
+        var first = Unique("first") + ".com.sa";
+        var second = Unique("second") + ".com.sa";
+        await PlaceOrder(organization, first);
+        await PlaceOrder(organization, second);
+        Success(await Call(HttpMethod.Post, $"/api/v1/Order/SendValidationEmail?domain={second}&organizationId={organization}", new { email_array = new[] { "admin@" + second } }));
+        Assert.Empty(Success(await Call(HttpMethod.Get, $"/api/v1/Order/DomainEmails?domain={first}&organizationId={organization}"))["email_array"]);
     }
 
     [Fact]

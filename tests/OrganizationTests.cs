@@ -17,6 +17,9 @@ public class OrganizationTests : ApiTest
         var email = Unique("create") + "@example.com";
         var id = await CreateOrganization(Unique("Org"), email);
         Assert.Equal(new[] { id }, await MyOrganizationIds(email));
+
+        var refused = await Call(HttpMethod.Post, "/api/v1/Organization/CreateOrganization", new { country = "us" });
+        Assert.False((bool)refused["isSuccess"]);
     }
 
     [Fact]
@@ -25,10 +28,16 @@ public class OrganizationTests : ApiTest
         var email = Unique("state") + "@example.com";
         var id = await CreateOrganization(Unique("Org"), email);
 
-        Success(await Call(HttpMethod.Put, "/api/v1/Organization/DeactivateOrganization", headers: ("id", id)));
+        await RefusedWithoutToken(HttpMethod.Put, "/api/v1/Organization/DeactivateOrganization", headers: ("id", id));
+        await RefusedWithoutToken(HttpMethod.Put, "/api/v1/Organization/ActivateOrganization", headers: ("id", id));
+        var token = await Token(email);
+        Success(await Call(HttpMethod.Put, "/api/v1/Organization/DeactivateOrganization", token: token, headers: ("id", id)));
         Assert.Empty(await MyOrganizationIds(email));
-        Success(await Call(HttpMethod.Put, "/api/v1/Organization/ActivateOrganization", headers: ("id", id)));
+        Success(await Call(HttpMethod.Put, "/api/v1/Organization/ActivateOrganization", token: token, headers: ("id", id)));
         Assert.Equal(new[] { id }, await MyOrganizationIds(email));
+
+        Assert.False((bool)(await Call(HttpMethod.Put, "/api/v1/Organization/ActivateOrganization", token: token, headers: ("id", 1)))["isSuccess"]);
+        Assert.False((bool)(await Call(HttpMethod.Put, "/api/v1/Organization/DeactivateOrganization", token: token))["isSuccess"]);
     }
 
     [Fact]
@@ -50,7 +59,8 @@ public class OrganizationTests : ApiTest
         var id = await CreateOrganization(Unique("Org"), "first@example.com");
         Assert.Equal("first@example.com", (string)Success(await Call(HttpMethod.Get, $"/api/v1/Organization/{id}/contacts"))["technical_contact"]["email"]);
 
-        Success(await Call(HttpMethod.Put, $"/api/v1/Organization/{id}/contacts", new { contacts = new[] { new { first_name = "Dee", email = "dee@example.com" } } }));
+        await RefusedWithoutToken(HttpMethod.Put, $"/api/v1/Organization/{id}/contacts", new { contacts = new[] { new { first_name = "Eve", email = "eve@example.com" } } });
+        Success(await Call(HttpMethod.Put, $"/api/v1/Organization/{id}/contacts", new { contacts = new[] { new { first_name = "Dee", email = "dee@example.com" } } }, await Token("first@example.com")));
         Assert.Equal("dee@example.com", (string)Success(await Call(HttpMethod.Get, $"/api/v1/Organization/{id}/contacts"))["technical_contact"]["email"]);
     }
 
@@ -58,7 +68,7 @@ public class OrganizationTests : ApiTest
     public async Task UpdateContacts_RefusedWithEmptyListReturnsTheMessage()
     {
         var id = await CreateOrganization(Unique("Org"), "first@example.com");
-        var result = await Call(HttpMethod.Put, $"/api/v1/Organization/{id}/contacts", new { contacts = new object[0] });
+        var result = await Call(HttpMethod.Put, $"/api/v1/Organization/{id}/contacts", new { contacts = new object[0] }, await Token("first@example.com"));
         Assert.False((bool)result["isSuccess"]);
         Assert.Equal("At least one contact is required.", (string)result["message"]);
     }

@@ -45,6 +45,9 @@ public class UserTests : ApiTest
         var user = await UserInfo(await AddUser(lastName));
         Assert.Equal(lastName + "@example.com", (string)user["email"]);
         Assert.Equal(3, (int)user["access_roles"][0]["id"]);
+
+        var refused = await Call(HttpMethod.Post, "/api/v1/User/AddUser", new { first_name = "Carl" }, await Token("admin@example.com"));
+        Assert.False((bool)refused["isSuccess"]);
     }
 
     [Fact]
@@ -62,25 +65,34 @@ public class UserTests : ApiTest
     public async Task EditUser_ChangesTheGivenFields()
     {
         var id = await AddUser(Unique("edit"));
-        Success(await Call(HttpMethod.Put, "/api/v1/User/EditUser?id=" + id, new { first_name = "Carlos", job_title = "Engineer" }));
+        await RefusedWithoutToken(HttpMethod.Put, "/api/v1/User/EditUser?id=" + id, new { first_name = "Mallory" });
+        var token = await Token("admin@example.com");
+        Success(await Call(HttpMethod.Put, "/api/v1/User/EditUser?id=" + id, new { first_name = "Carlos", job_title = "Engineer" }, token));
         var user = await UserInfo(id);
         Assert.Equal("Carlos", (string)user["first_name"]);
         Assert.Equal("Engineer", (string)user["job_title"]);
+        Assert.False((bool)(await Call(HttpMethod.Put, "/api/v1/User/EditUser?id=1", new { first_name = "Carlos" }, token))["isSuccess"]);
     }
 
     [Fact]
     public async Task ChangeUserRole_ReplacesTheRoles()
     {
         var id = await AddUser(Unique("role"));
-        Success(await Call(HttpMethod.Put, "/api/v1/User/ChangeUserRole?id=" + id, new { Id = 5 }));
+        await RefusedWithoutToken(HttpMethod.Put, "/api/v1/User/ChangeUserRole?id=" + id, new { Id = 1 });
+        var token = await Token("admin@example.com");
+        Success(await Call(HttpMethod.Put, "/api/v1/User/ChangeUserRole?id=" + id, new { Id = 5 }, token));
         Assert.Equal(5, (int)Assert.Single((await UserInfo(id))["access_roles"])["id"]);
+        Assert.False((bool)(await Call(HttpMethod.Put, "/api/v1/User/ChangeUserRole?id=1", new { Id = 5 }, token))["isSuccess"]);
     }
 
     [Fact]
     public async Task DeleteUser_RemovesIt()
     {
         var id = await AddUser(Unique("delete"));
-        Success(await Call(HttpMethod.Delete, "/api/v1/User/DeleteUser?id=" + id));
+        await RefusedWithoutToken(HttpMethod.Delete, "/api/v1/User/DeleteUser?id=" + id);
+        var token = await Token("admin@example.com");
+        Success(await Call(HttpMethod.Delete, "/api/v1/User/DeleteUser?id=" + id, token: token));
         Assert.Equal("not_found", (string)(await UserInfo(id))["errors"][0]["code"]);
+        Assert.False((bool)(await Call(HttpMethod.Delete, "/api/v1/User/DeleteUser?id=" + id, token: token))["isSuccess"]);
     }
 }

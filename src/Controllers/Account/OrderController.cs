@@ -198,6 +198,7 @@ namespace DigicertIntegration.Controllers.Account
         /// /// <response code="200">Revoked</response>
         /// <response code="400">Data is Null</response>
         /// <response code="401">Returns No Authorization for this API</response>
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpPut("RevokeOrderCertificates")]
         public async Task<IActionResult> RevokeOrderCertificates([FromBody] RevokePostDto revokePostDto, [FromQuery] int certId, [FromHeader] string? lang)
         {
@@ -316,6 +317,7 @@ namespace DigicertIntegration.Controllers.Account
             return Ok(result);
         }
 
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpGet("DownloadCertificate")]
         public async Task<FileContentResult> DownloadCertificate([FromQuery] int certificateId)
         {

@@ -90,6 +90,7 @@ namespace DigicertIntegration.Controllers.Account
         /// https://dev.digicert.com/en/certcentral-apis/accounts-api/user/modify-a-users-account-details.html
         /// </summary>
         /// <returns>User update.</returns>
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpPut("EditUser")]
         public async Task<IActionResult> EditUser([FromQuery] int id, [FromBody] UserUpdateDto dto, [FromHeader] string lang)
         {
@@ -102,6 +103,7 @@ namespace DigicertIntegration.Controllers.Account
         /// https://dev.digicert.com/en/certcentral-apis/accounts-api/user/update-a-users-roles.html
         /// </summary>
         /// <returns>User Role update.</returns>
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpPut("ChangeUserRole")]
         public async Task<IActionResult> ChangeUserRole([FromQuery] int id, [FromBody] AccesssRoles dto, [FromHeader] string lang)
         {
@@ -114,6 +116,7 @@ namespace DigicertIntegration.Controllers.Account
         /// https://dev.digicert.com/en/certcentral-apis/accounts-api/user/delete-a-certcentral-account-user.html
         /// </summary>
         /// <returns>Delete User by ID.</returns>
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpDelete("DeleteUser")]
         public async Task<IActionResult> DeleteUser([FromQuery] int id, [FromHeader] string lang)
         {

@@ -23,6 +23,7 @@ namespace DigicertIntegration.Controllers.Certificates
         /// https://dev.digicert.com/en/certificate-services/certificate-management-service/certificate-manager-api/download-order-certificate-by-order-id.html
         /// </summary>
         /// <returns>Download Certificate</returns>
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpGet("DownloadCertificateByOrderId")]
         public async Task<IActionResult> DownloadCertificateByOrderId([FromQuery] int? orderId, [FromHeader] string lang)
         {

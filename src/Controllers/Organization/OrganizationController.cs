@@ -37,6 +37,7 @@ namespace DigicertIntegration.Controllers.Organization
         /// https://dev.digicert.com/en/certcentral-apis/admin-api/organization-api/activate-an-organization.html
         /// </summary>
         /// <returns>Activate Organization.</returns>
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpPut("ActivateOrganization")]
         public async Task<IActionResult> ActivateOrganization([FromHeader] int? id, [FromHeader] string lang)
         {
@@ -49,6 +50,7 @@ namespace DigicertIntegration.Controllers.Organization
         /// https://dev.digicert.com/en/certcentral-apis/admin-api/organization-api/deactivate-an-organization.html
         /// </summary>
         /// <returns>Deactivate Organization.</returns>
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpPut("DeactivateOrganization")]
         public async Task<IActionResult> DeactivateOrganization([FromHeader] int? id, [FromHeader] string lang)
         {
@@ -77,6 +79,7 @@ namespace DigicertIntegration.Controllers.Organization
             return Ok(obj);
         }
 
+        [Authorize(AuthenticationSchemes = "Bearer")]
         [HttpPut("{id}/contacts")]
         public async Task<IActionResult> UpdateOrganizationContact([FromRoute] int id, [FromBody] OrganizationListDto organizationListDto)
         {

@@ -22,6 +22,7 @@ namespace DigicertIntegration.DTOs.OrderDto
         public string email { get; set; }
         public string job_title { get; set; }
         public string telephone { get; set; }
+        public string telephone_extension { get; set; }
         public string contact_type { get; set; }
     }
 

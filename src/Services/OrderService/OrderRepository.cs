@@ -9,6 +9,7 @@ using DigicertIntegration.Repositories.IRequestRepository;
 using DigicertIntegration.Repositories.IUserRepository;
 using DigicertIntegration.Utilities.EncodingHandler;
 using Microsoft.Extensions.Configuration;
+using System.Net;
 using ZENTEREX.Services.ExternalAPI.Interfaces;
 using static DigicertIntegration.DTOs.CommonDto.APIResult;
 using static DigicertIntegration.DTOs.OrderDto.OrderCreateDto;
@@ -117,7 +118,7 @@ namespace DigicertIntegration.Services.OrderService
                 var requests = await _iRequestRepository.ListRequests(searchOrderDTO, orgIds, currentUserDetail.Data.User_Email);
                 if (orgIds.Count() > 0)
                 {
-                    var externalCheck = await _externalAPIService.CallAsync<ListOrdersDto>("GET", _digicertHost + $"/services/v2/order/certificate?filters[search]={searchOrderDTO.Search}", this._digiHeader);
+                    var externalCheck = await _externalAPIService.CallAsync<ListOrdersDto>("GET", _digicertHost + $"/services/v2/order/certificate?filters[search]={WebUtility.UrlEncode(searchOrderDTO.Search)}", this._digiHeader);
                     if (externalCheck != null)
                     {
                         var orderList = ((ListOrdersDto)externalCheck.Value);
@@ -152,6 +153,10 @@ namespace DigicertIntegration.Services.OrderService
                             myOrderGetDtos.AddRange(requests);
                             return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, myOrderGetDtos.DistinctBy(o => o.OrderId));
                         }
+                        else if (requests.Count() > 0)
+                        {
+                            return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, requests);
+                        }
                         else
                         {
                             return result.FailMe(-1, "No Orders found", false, RESPONSE_CODE.ERROR);
@@ -159,12 +164,12 @@ namespace DigicertIntegration.Services.OrderService
                     }
                     else
                     {
-                        return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, new List<MyOrderGetDto>());
+                        return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, requests);
                     }
                 }
                 else
                 {
-                    return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, new List<MyOrderGetDto>());
+                    return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, requests);
                 }
 
             }
@@ -238,6 +243,14 @@ namespace DigicertIntegration.Services.OrderService
                 try
                 {
                     var externalCheck = await _externalAPIService.CallAsync<CertificateDto>("POST", _digicertHost + $"/services/v2/order/certificate/{id}/duplicate", certificateDto, this._digiHeader);
+                    if (externalCheck.StatusCode == 400)
+                    {
+                        var result_1 = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
+                        if (result_1?.errors?.Count() > 0)
+                        {
+                            return result.FailMe(-1, String.Join(" ", result_1.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
+                        }
+                    }
                     return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
                 }
                 catch
@@ -302,6 +315,14 @@ namespace DigicertIntegration.Services.OrderService
                 try
                 {
                     var externalCheck = await _externalAPIService.CallAsync<CsrPostDto>("POST", _digicertHost + $"/services/v2/order/certificate/{id}/csr", csrPostDto, this._digiHeader);
+                    if (externalCheck.StatusCode == 400)
+                    {
+                        var result_1 = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
+                        if (result_1?.errors?.Count() > 0)
+                        {
+                            return result.FailMe(-1, String.Join(" ", result_1.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
+                        }
+                    }
                     return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
                 }
                 catch
@@ -340,7 +361,7 @@ namespace DigicertIntegration.Services.OrderService
                             CertificateId = r.id,
                             CommonName = r.common_name,
                             Sans = r.dns_names.Count(),
-                            CertificateValidity = (r.date_issued.ToString() == null || r.valid_till.ToString() == null) ? null :
+                            CertificateValidity = (r.date_issued.ToString() == null || r.valid_till == null) ? null :
                                                    r.date_issued.ToString("yyyy/MMMM/dd") + "-" + Convert.ToDateTime(r.valid_till).ToString("yyyy/MMMM/dd"),
                             CertificateStatus = r.status,
                             CertificateAction = r.id
@@ -392,7 +413,7 @@ namespace DigicertIntegration.Services.OrderService
                     if (apiResult != null && apiResult.Value != null)
                     {
                         var organizationDetails = (OrganizationGetDto)apiResult.Value;
-                        if (organizationDetails.organization_contact.email.Equals(email))
+                        if (organizationDetails.organization_contact?.email?.Equals(email) == true)
                         {
                             orgIds.Add(organizationObject.id);
                         }
@@ -490,7 +511,7 @@ namespace DigicertIntegration.Services.OrderService
                             email = orderDto?.organization.contacts.FirstOrDefault()?.email,
                             job_title = orderDto?.organization.contacts.FirstOrDefault()?.job_title,
                             telephone = orderDto?.organization.contacts.FirstOrDefault()?.telephone,
-                            telephone_extension = orderDto?.organization.contacts.FirstOrDefault()?.telephone
+                            telephone_extension = orderDto?.organization.contacts.FirstOrDefault()?.telephone_extension
                         },
                         validations = orgList
                     };
@@ -658,7 +679,7 @@ namespace DigicertIntegration.Services.OrderService
             try
             {
                 domain = GetSubDomain(domain);
-                var domainsExternalCheck = await _externalAPIService.CallAsync<DomainsListDto>("GET", _digicertHost + $"/services/v2/domain?filters[search]={domain}", this._digiHeader);
+                var domainsExternalCheck = await _externalAPIService.CallAsync<DomainsListDto>("GET", _digicertHost + $"/services/v2/domain?filters[search]={WebUtility.UrlEncode(domain)}", this._digiHeader);
                 if (domainsExternalCheck?.StatusCode == 400)
                 {
                     var result_11 = await _externalAPIService.Convert<object, ErrorStandardDto>(domainsExternalCheck?.Value);
@@ -713,7 +734,7 @@ namespace DigicertIntegration.Services.OrderService
             try
             {
                 domain = GetSubDomain(domain);
-                var externalCheck1 = await _externalAPIService.CallAsync<DomainsListDto>("GET", _digicertHost + $"/services/v2/domain?filters[search]={domain}", this._digiHeader);
+                var externalCheck1 = await _externalAPIService.CallAsync<DomainsListDto>("GET", _digicertHost + $"/services/v2/domain?filters[search]={WebUtility.UrlEncode(domain)}", this._digiHeader);
                 if (externalCheck1?.StatusCode == 400)
                 {
                     var result_11 = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck1?.Value);
@@ -764,7 +785,7 @@ namespace DigicertIntegration.Services.OrderService
         private string GetSubDomain(string domain)
         {
             var subdomains = domain.Split('.');
-            if (subdomains.Length == 3)
+            if (subdomains.Length == 3 && !(subdomains[2].Length == 2 && new[] { "com", "net", "org", "edu", "gov", "co", "ac", "sch", "med" }.Contains(subdomains[1])))
             {
                 var found = subdomains.Skip(1).ToList();
                 return String.Join(".", found);

@@ -44,6 +44,10 @@ namespace DigicertIntegration.Services.OrganizationService
             {
                 //external call to create an organization
                 JsonResult externalCheck = await _externalAPIService.CallAsync<OrganizationPostDto, DigiResDto>("POST", _digicertHost + "/services/v2/organization", organizationPostDto, _digiHeader);
+                if (externalCheck.StatusCode >= 400)
+                {
+                    return result.FailMe(-1, "Failed to create the organization", false, APIResult.RESPONSE_CODE.ERROR, externalCheck.Value);
+                }
 
                 return result.SuccessMe(1, "Success", true, APIResult.RESPONSE_CODE.OK, externalCheck.Value);
 
@@ -66,6 +70,10 @@ namespace DigicertIntegration.Services.OrganizationService
             {
                 //external call to activate an organization
                 JsonResult externalCheck = await _externalAPIService.CallAsync("PUT", string.Format(_digicertHost + "/services/v2/organization/{0}/activate", id), _digiHeader);
+                if (externalCheck.StatusCode >= 400)
+                {
+                    return result.FailMe(-1, "Failed to activate the organization", false, APIResult.RESPONSE_CODE.ERROR, externalCheck.Value);
+                }
 
                 return result.SuccessMe(1, "Success", true, APIResult.RESPONSE_CODE.OK, externalCheck.Value);
 
@@ -87,6 +95,10 @@ namespace DigicertIntegration.Services.OrganizationService
             {
                 //external call to deactivate an organization
                 JsonResult externalCheck = await _externalAPIService.CallAsync("PUT", string.Format(_digicertHost + "/services/v2/organization/{0}/deactivate", id), _digiHeader);
+                if (externalCheck.StatusCode >= 400)
+                {
+                    return result.FailMe(-1, "Failed to deactivate the organization", false, APIResult.RESPONSE_CODE.ERROR, externalCheck.Value);
+                }
 
                 return result.SuccessMe(1, "Success", true, APIResult.RESPONSE_CODE.OK, externalCheck.Value);
 
@@ -247,7 +259,7 @@ namespace DigicertIntegration.Services.OrganizationService
                                     //filters
                                     OrganizationGetDto organizationDetails = (OrganizationGetDto)apiResult.Value;
 
-                                    if (organizationDetails.organization_contact.email.Equals(email))
+                                    if (organizationDetails.organization_contact?.email?.Equals(email) == true)
                                     {
                                         orgIds.Add(organizationDetails);
                                     }

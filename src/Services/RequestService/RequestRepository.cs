@@ -7,6 +7,7 @@ using static DigicertIntegration.DTOs.CommonDto.APIResult;
 using Microsoft.AspNetCore.Mvc;
 using DigicertIntegration.DTOs.ReportDto;
 using Newtonsoft.Json;
+using System.Net;
 
 namespace DigicertIntegration.Services.RequestService
 {
@@ -31,7 +32,7 @@ namespace DigicertIntegration.Services.RequestService
         {
             try
             {
-                    var orders =await _externalAPIService.CallAsync<RequestGetDto>("GET", string.Format(_digicertHost + "/services/v2/request?filters[search]={0}",searchOrderDTO.Search), _digiHeader);
+                    var orders =await _externalAPIService.CallAsync<RequestGetDto>("GET", string.Format(_digicertHost + "/services/v2/request?filters[search]={0}",WebUtility.UrlEncode(searchOrderDTO.Search)), _digiHeader);
                 if(orders!=null)
                 {
                     var orderList = (RequestGetDto)orders.Value;
@@ -40,7 +41,7 @@ namespace DigicertIntegration.Services.RequestService
                         var myOrderGetDtos = orderList.requests.Where(o => (searchOrderDTO.OrderDate == null || searchOrderDTO.OrderDate <= o.date)
                     && (searchOrderDTO.OrderId == null || searchOrderDTO.OrderId == o.order.id)
                     && (searchOrderDTO.OrderEndDate == null || searchOrderDTO.OrderEndDate >= o.date)
-                    && (o.order.organization != null ? orgIds.Contains(o.order.organization.id) : o.requester.email.Equals(email))
+                    && (o.order.organization != null ? orgIds.Contains(o.order.organization.id) : o.requester?.email?.Equals(email) == true)
                     && (o.status.Equals("pending") || o.status.Equals("rejected"))
                     && (searchOrderDTO.Product != null ? o.order.product.name.Contains(searchOrderDTO.Product) : true)
                     && (searchOrderDTO.Status != null ? o.status.Equals(searchOrderDTO.Status) : true)

@@ -7,6 +7,7 @@ using Newtonsoft.Json.Converters;
 
 using ZENTEREX.Services.ExternalAPI.Interfaces;
 using System.Security.Claims;
+using System.Net;
 using static DigicertIntegration.DTOs.CommonDto.APIResult;
 
 namespace DigicertIntegration.Services.UserService
@@ -79,6 +80,10 @@ namespace DigicertIntegration.Services.UserService
             try
             {
                 var externalCheck = await _externalAPIService.CallAsync<UserPostDto, DigiResDto>("POST", _digicertHost + "/services/v2/user", userPostDto, _digiHeader);
+                if (externalCheck.StatusCode >= 400)
+                {
+                    return result.FailMe(-1, "Failed to add the user", false, APIResult.RESPONSE_CODE.ERROR, externalCheck.Value);
+                }
                 return result.SuccessMe(1, "Success", true, APIResult.RESPONSE_CODE.OK, externalCheck.Value);
 
             }
@@ -94,7 +99,7 @@ namespace DigicertIntegration.Services.UserService
             var result = new APIResult();
             try
             {
-                var externalCheck = await _externalAPIService.CallAsync("GET", string.Format(_digicertHost + "/services/v2/user?filters[search]={0}&filters[status]={1}&limit={2}&offset={3}",text,status, limit, offset), _digiHeader);
+                var externalCheck = await _externalAPIService.CallAsync("GET", string.Format(_digicertHost + "/services/v2/user?filters[search]={0}&filters[status]={1}&limit={2}&offset={3}",WebUtility.UrlEncode(text),WebUtility.UrlEncode(status), limit, offset), _digiHeader);
                 return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
 
             }
@@ -125,6 +130,10 @@ namespace DigicertIntegration.Services.UserService
             try
             {
                 var externalCheck = await _externalAPIService.CallAsync<UserUpdateDto, DigiResDto>("PUT",string.Format(_digicertHost + "/services/v2/user/{0}",id), dto, _digiHeader);
+                if (externalCheck.StatusCode >= 400)
+                {
+                    return result.FailMe(-1, "Failed to edit the user", false, RESPONSE_CODE.ERROR, externalCheck.Value);
+                }
                 return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
 
             }
@@ -140,6 +149,10 @@ namespace DigicertIntegration.Services.UserService
             try
             {
                 var externalCheck = await _externalAPIService.CallAsync<AccesssRoles, DigiResDto>("PUT", string.Format(_digicertHost + "/services/v2/user/{0}/role", id), dto, _digiHeader);
+                if (externalCheck.StatusCode >= 400)
+                {
+                    return result.FailMe(-1, "Failed to change the user role", false, RESPONSE_CODE.ERROR, externalCheck.Value);
+                }
                 return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
 
             }
@@ -155,6 +168,10 @@ namespace DigicertIntegration.Services.UserService
             try
             {
                 var externalCheck = await _externalAPIService.CallAsync("DELETE", string.Format(_digicertHost + "/services/v2/user/{0}", id), _digiHeader);
+                if (externalCheck.StatusCode >= 400)
+                {
+                    return result.FailMe(-1, "Failed to delete the user", false, RESPONSE_CODE.ERROR, externalCheck.Value);
+                }
                 return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
 
             }
