@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DigicertIntegration.DTOs.OrganizationDto;
 
 namespace DigicertIntegration.DTOs.OrderDto
 {
@@ -15,14 +16,11 @@ namespace DigicertIntegration.DTOs.OrderDto
         public List<ContactDto> contacts { get; set; }
     }
 
-    public class ContactDto
+    /// <summary>
+    /// An order's contact: the organization contact's fields and its contact type.
+    /// </summary>
+    public class ContactDto : OrganizationContactDto
     {
-        public string first_name { get; set; }
-        public string last_name { get; set; }
-        public string email { get; set; }
-        public string job_title { get; set; }
-        public string telephone { get; set; }
-        public string telephone_extension { get; set; }
         public string contact_type { get; set; }
     }
 
