@@ -22,7 +22,7 @@ namespace DigicertIntegration.Services.OrderService
         private List<KeyValuePair<string, string>> _woocommerceHeader;
         private List<KeyValuePair<string, string>> _digiHeader;
         private readonly string _digicertHost;
-        private readonly string _digicertHostTest;
+        private readonly string _woocommerceHost;
         private readonly IUserRepository _iuserRepository;
         private readonly IRequestRepository _iRequestRepository;
         private readonly IOrganizationRepository _iOganizationRepository;
@@ -39,7 +39,7 @@ namespace DigicertIntegration.Services.OrderService
             this._woocommerceHeader = new List<KeyValuePair<string, string>>() {
              new KeyValuePair<string, string> ("Authorization", "Basic " +   header),
             };
-            this._digicertHostTest = configuration["SslMain"];
+            this._woocommerceHost = configuration["SslMain"];
             this._digicertHost = configuration["DigicertSystemHost"];
             _iuserRepository = iuserRepository;
             _iRequestRepository = requestRepository;
@@ -428,7 +428,7 @@ namespace DigicertIntegration.Services.OrderService
             var result = new APIResult();
             try
             {
-                var externalCheck = await _externalAPIService.CallAsync<WooOrderPostDto, ErrorsDto>("POST", _digicertHostTest + $"/wp-json/wc/v3/orders", wooOrderPostDto, this._woocommerceHeader);
+                var externalCheck = await _externalAPIService.CallAsync<WooOrderPostDto, ErrorsDto>("POST", _woocommerceHost + $"/wp-json/wc/v3/orders", wooOrderPostDto, this._woocommerceHeader);
                 if (externalCheck.StatusCode == 400)
                 {
                     bool containErrors = TryCast<ErrorsDto>(externalCheck.Value, out ErrorsDto errorsDto);

@@ -17,7 +17,7 @@ namespace DigicertIntegration.Services.ProductRepository
         private List<KeyValuePair<string, string>> _woocommerceHeader;
         private List<KeyValuePair<string, string>> _digiHeader;
         private readonly string _digicertHost;
-        private readonly string _digicertHostTest;
+        private readonly string _woocommerceHost;
         public ProductRepository(IExternalAPIService externalAPIService, Microsoft.Extensions.Configuration.IConfiguration configuration)
         {
             _externalAPIService = externalAPIService;
@@ -32,7 +32,7 @@ namespace DigicertIntegration.Services.ProductRepository
             {
                 new KeyValuePair<string, string>("Authorization", "Basic " + encoded)
             };
-            _digicertHostTest = configuration["SslMain"];
+            _woocommerceHost = configuration["SslMain"];
             _digicertHost = configuration["DigicertSystemHost"];
 
         }
@@ -69,7 +69,7 @@ namespace DigicertIntegration.Services.ProductRepository
             try
             {
                 //external call to get all prducts
-                JsonResult externalCheck = await _externalAPIService.CallAsync<List<ProductGetDto>>("GET", string.Format(_digicertHostTest + "/wp-json/wc/v3/products?per_page={0}&stock_status={1}&status={2}", 100, "instock", "publish"), _woocommerceHeader);
+                JsonResult externalCheck = await _externalAPIService.CallAsync<List<ProductGetDto>>("GET", string.Format(_woocommerceHost + "/wp-json/wc/v3/products?per_page={0}&stock_status={1}&status={2}", 100, "instock", "publish"), _woocommerceHeader);
 
                 if (externalCheck != null)
                 {
@@ -108,7 +108,7 @@ namespace DigicertIntegration.Services.ProductRepository
             try
             {
                 //external call to get varioations
-                JsonResult externalCheck = await _externalAPIService.CallAsync<List<ProductVariationsGetDto>>("GET", string.Format(_digicertHostTest + "/wp-json/wc/v3/products/{0}/variations?order={1}", prodId, "asc"), _woocommerceHeader);
+                JsonResult externalCheck = await _externalAPIService.CallAsync<List<ProductVariationsGetDto>>("GET", string.Format(_woocommerceHost + "/wp-json/wc/v3/products/{0}/variations?order={1}", prodId, "asc"), _woocommerceHeader);
 
                 if (externalCheck.Value != null)
                 {
