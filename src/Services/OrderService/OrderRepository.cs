@@ -25,7 +25,7 @@ namespace DigicertIntegration.Services.OrderService
         private readonly string _woocommerceHost;
         private readonly IUserRepository _iuserRepository;
         private readonly IRequestRepository _iRequestRepository;
-        private readonly IOrganizationRepository _iOganizationRepository;
+        private readonly IOrganizationRepository _iOrganizationRepository;
 
         public OrderRepository(IExternalAPIService externalAPIService, IConfiguration configuration,
             IUserRepository iuserRepository, IRequestRepository requestRepository, IOrganizationRepository organizationRepository)
@@ -43,7 +43,7 @@ namespace DigicertIntegration.Services.OrderService
             this._digicertHost = configuration["DigicertSystemHost"];
             _iuserRepository = iuserRepository;
             _iRequestRepository = requestRepository;
-            _iOganizationRepository = organizationRepository;
+            _iOrganizationRepository = organizationRepository;
 
         }
 
@@ -187,10 +187,10 @@ namespace DigicertIntegration.Services.OrderService
                 var externalCheck = await _externalAPIService.CallAsync<DcvPostDto>("PUT", _digicertHost + $"/services/v2/order/certificate/{id}/dcv-method", dcvPostDto, this._digiHeader);
                 if (externalCheck.StatusCode == 400)
                 {
-                    var result_1 = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
-                    if (result_1?.errors?.Count() > 0)
+                    var errorStandardDto = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
+                    if (errorStandardDto?.errors?.Count() > 0)
                     {
-                        return result.FailMe(-1, String.Join(" ", result_1.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
+                        return result.FailMe(-1, String.Join(" ", errorStandardDto.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
                     }
                 }
                 return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
@@ -245,10 +245,10 @@ namespace DigicertIntegration.Services.OrderService
                     var externalCheck = await _externalAPIService.CallAsync<CertificateDto>("POST", _digicertHost + $"/services/v2/order/certificate/{id}/duplicate", certificateDto, this._digiHeader);
                     if (externalCheck.StatusCode == 400)
                     {
-                        var result_1 = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
-                        if (result_1?.errors?.Count() > 0)
+                        var errorStandardDto = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
+                        if (errorStandardDto?.errors?.Count() > 0)
                         {
-                            return result.FailMe(-1, String.Join(" ", result_1.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
+                            return result.FailMe(-1, String.Join(" ", errorStandardDto.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
                         }
                     }
                     return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
@@ -317,10 +317,10 @@ namespace DigicertIntegration.Services.OrderService
                     var externalCheck = await _externalAPIService.CallAsync<CsrPostDto>("POST", _digicertHost + $"/services/v2/order/certificate/{id}/csr", csrPostDto, this._digiHeader);
                     if (externalCheck.StatusCode == 400)
                     {
-                        var result_1 = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
-                        if (result_1?.errors?.Count() > 0)
+                        var errorStandardDto = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
+                        if (errorStandardDto?.errors?.Count() > 0)
                         {
-                            return result.FailMe(-1, String.Join(" ", result_1.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
+                            return result.FailMe(-1, String.Join(" ", errorStandardDto.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
                         }
                     }
                     return result.SuccessMe(1, "Success", true, RESPONSE_CODE.OK, externalCheck.Value);
@@ -353,10 +353,10 @@ namespace DigicertIntegration.Services.OrderService
                 var externalCheck = await _externalAPIService.CallAsync<ListReissuesGetDto>("GET", _digicertHost + $"/services/v2/order/certificate/{orderId}/reissue", this._digiHeader);
                 if (externalCheck != null)
                 {
-                    var reissusesGetDtos = (ListReissuesGetDto)externalCheck.Value;
-                    if (reissusesGetDtos != null && reissusesGetDtos.certificates != null)
+                    var reissuesGetDto = (ListReissuesGetDto)externalCheck.Value;
+                    if (reissuesGetDto != null && reissuesGetDto.certificates != null)
                     {
-                        var reissues = reissusesGetDtos.certificates.Select(r => new ListReissueCompactGetDto()
+                        var reissues = reissuesGetDto.certificates.Select(r => new ListReissueCompactGetDto()
                         {
                             CertificateId = r.id,
                             CommonName = r.common_name,
@@ -456,7 +456,7 @@ namespace DigicertIntegration.Services.OrderService
             int organizationId = 0;
             if (orderDto.organization.id == null)
             {
-                var useraData = await _iOganizationRepository.GetOrgByName(orderDto.organization.name);
+                var useraData = await _iOrganizationRepository.GetOrgByName(orderDto.organization.name);
                 if (useraData.Id > 0)
                 {
                     organizationId = (int)useraData.Result;
@@ -515,7 +515,7 @@ namespace DigicertIntegration.Services.OrderService
                         },
                         validations = orgList
                     };
-                    var digiResult = await _iOganizationRepository.CreateOrganization(org, "en");
+                    var digiResult = await _iOrganizationRepository.CreateOrganization(org, "en");
                     organizationId = ((DigiResDto)digiResult.Result).Id;
                 }
             }
@@ -682,10 +682,10 @@ namespace DigicertIntegration.Services.OrderService
                 var domainsExternalCheck = await _externalAPIService.CallAsync<DomainsListDto>("GET", _digicertHost + $"/services/v2/domain?filters[search]={WebUtility.UrlEncode(domain)}", this._digiHeader);
                 if (domainsExternalCheck?.StatusCode == 400)
                 {
-                    var result_11 = await _externalAPIService.Convert<object, ErrorStandardDto>(domainsExternalCheck?.Value);
-                    if (result_11?.errors?.Count() > 0)
+                    var errorStandardDto = await _externalAPIService.Convert<object, ErrorStandardDto>(domainsExternalCheck?.Value);
+                    if (errorStandardDto?.errors?.Count() > 0)
                     {
-                        return result.FailMe(-1, String.Join(" ", result_11.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
+                        return result.FailMe(-1, String.Join(" ", errorStandardDto.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
                     }
                 }
                 if (domainsExternalCheck?.Value != null)
@@ -734,18 +734,18 @@ namespace DigicertIntegration.Services.OrderService
             try
             {
                 domain = GetSubDomain(domain);
-                var externalCheck1 = await _externalAPIService.CallAsync<DomainsListDto>("GET", _digicertHost + $"/services/v2/domain?filters[search]={WebUtility.UrlEncode(domain)}", this._digiHeader);
-                if (externalCheck1?.StatusCode == 400)
+                var domainsExternalCheck = await _externalAPIService.CallAsync<DomainsListDto>("GET", _digicertHost + $"/services/v2/domain?filters[search]={WebUtility.UrlEncode(domain)}", this._digiHeader);
+                if (domainsExternalCheck?.StatusCode == 400)
                 {
-                    var result_11 = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck1?.Value);
-                    if (result_11?.errors?.Count() > 0)
+                    var errorStandardDto = await _externalAPIService.Convert<object, ErrorStandardDto>(domainsExternalCheck?.Value);
+                    if (errorStandardDto?.errors?.Count() > 0)
                     {
-                        return result.FailMe(-1, String.Join(" ", result_11.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
+                        return result.FailMe(-1, String.Join(" ", errorStandardDto.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
                     }
                 }
-                if (externalCheck1?.Value != null)
+                if (domainsExternalCheck?.Value != null)
                 {
-                    var domainsListDto = (DomainsListDto)externalCheck1.Value;
+                    var domainsListDto = (DomainsListDto)domainsExternalCheck.Value;
                     if (domainsListDto != null && domainsListDto.domains != null && domainsListDto.domains.Count() > 0)
                     {
                         var domainDto = domainsListDto.domains?.Where(w => w.organization?.id == organizationId)?.FirstOrDefault();
@@ -754,10 +754,10 @@ namespace DigicertIntegration.Services.OrderService
                             var externalCheck = await _externalAPIService.CallAsync<EmailsArrayPostDto>("GET", _digicertHost + $"/services/v2/domain/{domainDto.id}/dcv/emails", this._digiHeader);
                             if (externalCheck?.StatusCode == 400)
                             {
-                                var result_1 = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
-                                if (result_1?.errors?.Count() > 0)
+                                var errorStandardDto = await _externalAPIService.Convert<object, ErrorStandardDto>(externalCheck?.Value);
+                                if (errorStandardDto?.errors?.Count() > 0)
                                 {
-                                    return result.FailMe(-1, String.Join(" ", result_1.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
+                                    return result.FailMe(-1, String.Join(" ", errorStandardDto.errors.Select(q => q.message).ToList()), false, RESPONSE_CODE.ERROR);
                                 }
                             }
                             return result.SuccessMe(1, "Emails were sent", true, RESPONSE_CODE.OK, externalCheck?.Value);
