@@ -456,44 +456,44 @@ namespace DigicertIntegration.Services.OrderService
             int organizationId = 0;
             if (orderDto.organization.id == null)
             {
-                var useraData = await _iOrganizationRepository.GetOrgByName(orderDto.organization.name);
-                if (useraData.Id > 0)
+                var organizationByName = await _iOrganizationRepository.GetOrgByName(orderDto.organization.name);
+                if (organizationByName.Id > 0)
                 {
-                    organizationId = (int)useraData.Result;
+                    organizationId = (int)organizationByName.Result;
                 }
                 else
                 {
 
-                    var orgList = new List<TypeWVerified>();
-                    var typeWVerified = new List<OrganizationContactDto>();
-                    var contact_verified = orderDto?.organization.contacts.Where(c => c.contact_type.Equals("verified_contact")).FirstOrDefault();
-                    var verified_users = new OrganizationContactDto
+                    var validations = new List<TypeWVerified>();
+                    var verifiedUsers = new List<OrganizationContactDto>();
+                    var verifiedContact = orderDto?.organization.contacts.Where(c => c.contact_type.Equals("verified_contact")).FirstOrDefault();
+                    var verifiedUser = new OrganizationContactDto
                     {
-                        first_name = contact_verified?.first_name,
-                        last_name = contact_verified?.last_name,
-                        job_title = contact_verified?.job_title,
-                        email = contact_verified?.email,
-                        telephone = contact_verified?.telephone
+                        first_name = verifiedContact?.first_name,
+                        last_name = verifiedContact?.last_name,
+                        job_title = verifiedContact?.job_title,
+                        email = verifiedContact?.email,
+                        telephone = verifiedContact?.telephone
                     };
-                    typeWVerified.Add(verified_users);
+                    verifiedUsers.Add(verifiedUser);
 
                     if (type.Equals("digicert-code-signing-ev") || type.Equals("digicert-basic-ev") || type.Equals("digicert-secure-site-with-ev") 
                         || type.Equals("digicert-secure-site-pro-ev") || type.Equals("digicert-multi-domain-ev"))
                     {
-                        var obj = new TypeWVerified
+                        var validation = new TypeWVerified
                         {
                             type = "ev",
-                            verified_users = typeWVerified,
+                            verified_users = verifiedUsers,
                         };
-                        orgList.Add(obj);
+                        validations.Add(validation);
                     }
                     else
                     {
-                        var obj = new TypeWVerified
+                        var validation = new TypeWVerified
                         {
                             type = "ov",
                         };
-                        orgList.Add(obj);
+                        validations.Add(validation);
                     }
                     var org = new OrganizationPostDto
                     {
@@ -513,7 +513,7 @@ namespace DigicertIntegration.Services.OrderService
                             telephone = orderDto?.organization.contacts.FirstOrDefault()?.telephone,
                             telephone_extension = orderDto?.organization.contacts.FirstOrDefault()?.telephone_extension
                         },
-                        validations = orgList
+                        validations = validations
                     };
                     var digiResult = await _iOrganizationRepository.CreateOrganization(org, "en");
                     organizationId = ((DigiResDto)digiResult.Result).Id;
