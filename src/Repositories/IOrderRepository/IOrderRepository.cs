@@ -19,7 +19,7 @@ namespace DigicertIntegration.Repositories.IOrderRepository
         Task<APIResult> WooCommerceOrder(WooOrderPostDto wooOrderPostDto, string lang);
         Task<APIResult> OrderCertificate(CertificateOrderPostDto orderDto, string type, string lang);
 
-        Task<KeyValuePair<byte[], string>> DownloadCertificate(int certificateId);
+        Task<KeyValuePair<byte[], string>> DownloadCertificate(int orderId);
         Task<APIResult> ResendEmails(string domain, int organizationId, EmailsArrayPostDto emails);
         Task<APIResult> DomainEmails(string domain, int organizationId);
     }

@@ -113,7 +113,7 @@ namespace DigicertIntegration.Services.OrderService
             {
 
                 var res = await _iuserRepository.GetCurrentUser(token);
-                var currentUserDetail = ((UserDetailsGetDto)res.Result);
+                var currentUserDetail = (UserDetailsGetDto)res.Result;
                 var orgIds = await OrganizationIdsUserRelated(currentUserDetail.Data.User_Email);
                 var requests = await _iRequestRepository.ListRequests(searchOrderDTO, orgIds, currentUserDetail.Data.User_Email);
                 if (orgIds.Count() > 0)
@@ -121,7 +121,7 @@ namespace DigicertIntegration.Services.OrderService
                     var externalCheck = await _externalAPIService.CallAsync<ListOrdersDto>("GET", _digicertHost + $"/services/v2/order/certificate?filters[search]={WebUtility.UrlEncode(searchOrderDTO.Search)}", this._digiHeader);
                     if (externalCheck != null)
                     {
-                        var orderList = ((ListOrdersDto)externalCheck.Value);
+                        var orderList = (ListOrdersDto)externalCheck.Value;
                         if (orderList != null && orderList.orders != null && orderList.orders.Count() > 0)
                         {
 
@@ -667,10 +667,9 @@ namespace DigicertIntegration.Services.OrderService
             }
         }
 
-        public async Task<KeyValuePair<byte[], string>> DownloadCertificate(int certificateId)
+        public async Task<KeyValuePair<byte[], string>> DownloadCertificate(int orderId)
         {
-            var keyVal = await _externalAPIService.DownloadFileAsync("GET", _digicertHost + $"/services/v2/certificate/download/order/{certificateId}", this._digiHeader);
-            return (keyVal);
+            return await _externalAPIService.DownloadFileAsync("GET", _digicertHost + $"/services/v2/certificate/download/order/{orderId}", this._digiHeader);
         }
 
         public async Task<APIResult> ResendEmails(string domain, int organizationId, EmailsArrayPostDto emails)
