@@ -123,9 +123,9 @@ namespace DigicertIntegration.Services.OrganizationService
                 var res = await _iuserRepository.GetCurrentUser(token);
                 UserDetailsGetDto currentUserDetail = (UserDetailsGetDto)res.Result;
 
-                List<OrganizationGetDto> externalCheck = await OrganizationIdsUserRelated(currentUserDetail.Data.User_Email);
+                List<OrganizationGetDto> organizations = await OrganizationIdsUserRelated(currentUserDetail.Data.User_Email);
 
-                return result.SuccessMe(1, "Success", true, APIResult.RESPONSE_CODE.OK, externalCheck);
+                return result.SuccessMe(1, "Success", true, APIResult.RESPONSE_CODE.OK, organizations);
 
             }
             catch
@@ -234,7 +234,7 @@ namespace DigicertIntegration.Services.OrganizationService
         /// <returns>All organizations related to a specific email</returns>
         public async Task<List<OrganizationGetDto>> OrganizationIdsUserRelated(string email)
         {
-            List<OrganizationGetDto> orgIds = new List<OrganizationGetDto>();
+            List<OrganizationGetDto> organizations = new List<OrganizationGetDto>();
 
             //external call to get all organizations
             JsonResult externalCheck = await _externalAPIService.CallAsync<OrganizationsDto>("GET", _digicertHost + @"/services/v2/organization?filters[status]=active&filters[validation]=not_pending", _digiHeader);
@@ -261,7 +261,7 @@ namespace DigicertIntegration.Services.OrganizationService
 
                                     if (organizationDetails.organization_contact?.email?.Equals(email) == true)
                                     {
-                                        orgIds.Add(organizationDetails);
+                                        organizations.Add(organizationDetails);
                                     }
                                 }
                             }
@@ -269,7 +269,7 @@ namespace DigicertIntegration.Services.OrganizationService
                         };
                 }
             }
-            return orgIds;
+            return organizations;
         }
 
         // Just for orgs getting by name
