@@ -55,8 +55,8 @@ namespace DigicertIntegration.Services.UserService
             var result = new APIResult();
             try
             {
-                var handler = new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(token);
-                var claims = handler.Claims;
+                var jwtToken = new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(token);
+                var claims = jwtToken.Claims;
                 var userInfo = new UserInfo();
                 userInfo.ID = claims.First(c => c.Type == "id").Value;
                 userInfo.User_Email = claims.First(c => c.Type == "email").Value;
