@@ -13,9 +13,9 @@ namespace DigicertIntegration.Controllers.Requests
     public class RequestController : ControllerBase
     {
         private readonly IRequestRepository _IRequestRepository;
-        public RequestController(IWebHostEnvironment iWebHostInviroment, IRequestRepository iVoucherRepository)
+        public RequestController(IWebHostEnvironment iWebHostInviroment, IRequestRepository iRequestRepository)
         {
-            _IRequestRepository = iVoucherRepository;
+            _IRequestRepository = iRequestRepository;
         }
 
         /// <summary>

@@ -32,13 +32,13 @@ namespace DigicertIntegration.Services.RequestService
         {
             try
             {
-                    var orders =await _externalAPIService.CallAsync<RequestGetDto>("GET", string.Format(_digicertHost + "/services/v2/request?filters[search]={0}",WebUtility.UrlEncode(searchOrderDTO.Search)), _digiHeader);
-                if(orders!=null)
+                    var requests =await _externalAPIService.CallAsync<RequestGetDto>("GET", string.Format(_digicertHost + "/services/v2/request?filters[search]={0}",WebUtility.UrlEncode(searchOrderDTO.Search)), _digiHeader);
+                if(requests!=null)
                 {
-                    var orderList = (RequestGetDto)orders.Value;
-                    if(orderList!=null)
+                    var requestList = (RequestGetDto)requests.Value;
+                    if(requestList!=null)
                     {
-                        var myOrderGetDtos = orderList.requests.Where(o => (searchOrderDTO.OrderDate == null || searchOrderDTO.OrderDate <= o.date)
+                        var myOrderGetDtos = requestList.requests.Where(o => (searchOrderDTO.OrderDate == null || searchOrderDTO.OrderDate <= o.date)
                     && (searchOrderDTO.OrderId == null || searchOrderDTO.OrderId == o.order.id)
                     && (searchOrderDTO.OrderEndDate == null || searchOrderDTO.OrderEndDate >= o.date)
                     && (o.order.organization != null ? orgIds.Contains(o.order.organization.id) : o.requester?.email?.Equals(email) == true)
